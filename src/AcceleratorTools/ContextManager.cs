@@ -1,4 +1,3 @@
-using SELVANO.SELVANOSuite.AcceleratorTools.Modelling;
 using SELVANO.SELVANOSuite.AcceleratorTools.SELVANOWebService;
 using SELVANO.SELVANOSuite.NCalc;
 using System;

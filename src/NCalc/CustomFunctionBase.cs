@@ -38,7 +38,7 @@ namespace SELVANO.SELVANOSuite.NCalc
         /// <param name="context"></param>
         /// <param name="requiredNumberOfParameters"></param>
         /// <param name="parameterTypes">Optional parameters types, used for validating parameter types when needed. For .Net's int32 -type should be "int".</param>
-        public CustomFunctionBase(FunctionArgs arguments, IContextManager context, int requiredNumberOfParameters, string[] parameterTypes = null)
+        public CustomFunctionBase(FunctionArgs arguments, IContextManager context, int requiredNumberOfParameters, params string[] parameterTypes)
         {
             this.context = context;
             this.requiredNumberOfParameters = requiredNumberOfParameters;
