@@ -281,6 +281,24 @@ namespace SELVANO.SELVANOSuite.NCalc
 		}
 	}
 
+	public class count : CustomFunctionBase
+	{
+		public count(global::NCalc.FunctionArgs args, AcceleratorTools.IContextManager context)
+			: base (args, context, 1, new String[] {"object[]"})
+		{
+		}
+
+		public override Object evaluate()
+		{
+			Object[] values = (Object[])parameters[0];
+
+			// A null list counts as zero; null entries are not counted, as sum skips them.
+			if (values == null)
+				return 0;
+			return values.Count(value => value != null);
+		}
+	}
+
 	public class toarray : CustomFunctionBase
 	{
 		public toarray(global::NCalc.FunctionArgs args, AcceleratorTools.IContextManager context)

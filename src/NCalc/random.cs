@@ -16,7 +16,6 @@ namespace SELVANO.SELVANOSuite.NCalc
         /// </summary>
         public override object evaluate()
         {
-            DataSet dataset = (DataSet)parameters[0];
             Random r = new Random();
             return r.NextDouble();
         }

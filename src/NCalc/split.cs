@@ -29,7 +29,7 @@ namespace SELVANO.SELVANOSuite.NCalc
       if (string.IsNullOrEmpty(columnName))
         throw new Exception("Column name is not allowed to be empty in Split");
       string splitExpression = (string) parameters[2];
-      if(string.IsNullOrEmpty(columnName))
+      if(string.IsNullOrEmpty(splitExpression))
         throw new Exception("Split expression is not allowed to be empty in Split");
 
       // The new column is appended after every input column and takes the items produced by the

@@ -31,9 +31,8 @@ namespace SELVANO.SELVANOSuite.NCalc
 
             if(!data1.containsSameColumns(data2))
                 throw new Exception("Datasets don't contain same columns; union is not possible");
-            // Rows are copied by position, and only the set of column names is checked. If the
-            // second dataset orders its columns differently, its values end up under the wrong
-            // names.
+            // The second dataset's rows are put in the first one's column order before copying.
+            data2 = data2.reorderRows(data1);
             DataSet unionData = new DataSet(data1.getColumns());
 
             for (int i = 0; i < data1.rowsCount(); i++)
