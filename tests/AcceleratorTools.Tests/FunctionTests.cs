@@ -203,5 +203,16 @@ namespace AcceleratorTools.Tests
             object count = Calc("ExecuteRecursion('Sum(recursionresult) + 1', 'currentrecursionstep < argument1 ? Transform(ToArray(\\'x\\', \\',\\'), \\'argument1 + 1\\', currentrecursionstep) : ToArray(\\'\\', \\',\\', true)', 1, false, 3)");
             Assert.Equal(3d, count);
         }
+
+        [Fact]
+        public void ParameterCountAndTypesAreChecked()
+        {
+            Assert.Equal("Function \"arraysize\" doesn't have enough parameters.", Error("ArraySize()"));
+            Assert.Equal("In function \"itemat\" 2. parameter type must be \"int\". Type \"string\" was encountered.", Error("ItemAt(ToArray('a', ','), '1')"));
+            Assert.Equal("In function \"arraysize\" 1. parameter type must be \"object[]\". Type \"string\" was encountered.", Error("ArraySize('a')"));
+            // A null passes any declared type, and missing optional parameters are padded with null.
+            Assert.Null(Calc("ItemAt(NullValue(), 0)"));
+            Assert.Equal(new[] { "a", "", "b" }, Calc("ToArray('a,,b', ',')"));
+        }
     }
 }
