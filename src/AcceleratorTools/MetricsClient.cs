@@ -123,11 +123,21 @@ namespace SELVANO.SELVANOSuite.AcceleratorTools
 
 		public Int32 getModelIdByName(String modelName)
 		{
+			checkClientOpened();
+
 			Object models;
 			Int32 ret = client.GetModels(out models);
 			checkReturnCode(ret, "getting models");
 
-			return 0;
+			// The table has one row a model: the id and the name. The first matching row wins.
+			Object[,] map = (Object[,])models;
+			for (Int32 q = 0; q < map.GetLength(0); q++)
+			{
+				if ((String)map[q, 1] == modelName)
+					return (Int32)map[q, 0];
+			}
+
+			throw new Exception("model with name \"" + modelName + "\" was not found");
 		}
 
 		void checkReturnCode(Int32 returnCode, String task)

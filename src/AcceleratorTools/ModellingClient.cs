@@ -49,6 +49,7 @@ namespace SELVANO.SELVANOSuite.AcceleratorTools
 
         public void openModel(int modelId)
         {
+            checkClientOpened();
             // Any model still open is closed with save flag 1, so its pending changes are saved
             // before switching.
             closeModel(1);
