@@ -94,7 +94,7 @@ namespace SELVANO.SELVANOSuite.NCalc
             if (elements != null && elements.ChildElements != null && elements.ChildElements.Length > 0)
             {
                 // Each returned object is expected to carry valuesettingid and periodlevelid as
-                // child value elements, with the values list at child index 2.
+                // child value elements, with the values list at child index 0.
                 for (int i = 0; i < elements.ChildElements.Length; i++)
                 {
                     ResultObject elem = (ResultObject) elements.ChildElements[i];
@@ -108,13 +108,13 @@ namespace SELVANO.SELVANOSuite.NCalc
                         if (!string.IsNullOrEmpty(periodid))
                             speriods.Add(elem.Id, periodid);
 
-                        // The values attribute is read by position, not by name, so it depends on
-                        // the attribute order requested in the query above.
-                        if (elem.ChildElements.Length > 2 && elem.ChildElements[2].ChildElements != null)
+                        // The values attribute is read by position, not by name: it was asked for
+                        // first in the query above, so it stands at index 0.
+                        if (elem.ChildElements.Length > 2 && elem.ChildElements[0].ChildElements != null)
                         {
-                            for (int a = 0; a < ((ValueElement) elem.ChildElements[2]).ChildElements.Length; a++)
+                            for (int a = 0; a < ((ValueElement) elem.ChildElements[0]).ChildElements.Length; a++)
                             {
-                                Element value = (Element) ((ValueElement) elem.ChildElements[2]).ChildElements[a];
+                                Element value = (Element) ((ValueElement) elem.ChildElements[0]).ChildElements[a];
                                 string valueId = getElementAttribute(value, "id");
 
                                 for (int v = 0; value.ChildElements != null && v < value.ChildElements.Length; v++)
