@@ -20,12 +20,17 @@ namespace AcceleratorTools.Tests
 
         public WebServiceFixture()
         {
+            Server = new WebService.SoapServer(FreePort());
+            Server.Start();
+        }
+
+        internal static int FreePort()
+        {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            Server = new WebService.SoapServer(port);
-            Server.Start();
+            return port;
         }
 
         public void Dispose()

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using System.Xml.Linq;
@@ -65,11 +64,7 @@ namespace AcceleratorTools.Tests
         [Fact]
         public void HttpFilesFallBackToTheAlternateUrlOn404()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            string root = "http://127.0.0.1:" + port + "/";
+            string root = "http://127.0.0.1:" + WebServiceFixture.FreePort() + "/";
             using (var listener = new HttpListener())
             {
                 listener.Prefixes.Add(root);
