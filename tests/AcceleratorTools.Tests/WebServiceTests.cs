@@ -107,7 +107,11 @@ namespace AcceleratorTools.Tests
                 Assert.StartsWith("Error in Web Service's QueryObjects with parameters: query=\"PG.1.11\"", Error(() => context.getWebServiceClient().queryObjects("PG.1.11", "", "", "id", "")));
             }
             using (ContextManager context = NewContext())
+            {
                 Assert.Equal("Configured SELVANO Web Service address is empty", Error(() => context.getWebServiceClient().getWebServiceSessionId()));
+                var unknownEndpoint = new WebServiceClient(context, WCFSecurityMode.none, SELVANOAuthenticationMode.password, "", address, "ann", "secret", "BasicHttpBinding_IService");
+                Assert.Contains("'BasicHttpBinding_IService'", Assert.Throws<InvalidOperationException>(() => unknownEndpoint.getWebServiceSessionId()).Message);
+            }
         }
 
         [Fact]
