@@ -60,8 +60,7 @@ namespace SCClient
 
         public int Quit()
         {
-            connected = signedIn = false;
-            return 0;
+            return Disconnect();
         }
     }
 

@@ -26,6 +26,12 @@ namespace Interop
             signedIn = true;
             return 0;
         }
+
+        protected int Disconnect()
+        {
+            connected = signedIn = false;
+            return 0;
+        }
     }
 
     internal static class SeedData

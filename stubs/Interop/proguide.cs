@@ -119,8 +119,7 @@ namespace proguide
 
         public int Quit(int option)
         {
-            connected = signedIn = false;
-            return 0;
+            return Disconnect();
         }
     }
 
