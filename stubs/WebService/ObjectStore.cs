@@ -118,7 +118,8 @@ namespace WebService
             {
                 if (i == text.Length || (text[i] == ',' && depth == 0 && !quoted))
                 {
-                    if (text.Substring(start, i - start).Trim() != "") parts.Add(text.Substring(start, i - start).Trim());
+                    string part = text.Substring(start, i - start).Trim();
+                    if (part != "") parts.Add(part);
                     start = i + 1;
                 }
                 else if (text[i] == '"') quoted = !quoted;
@@ -214,24 +215,25 @@ namespace WebService
 
         private Func<StoredObject, bool> Or()
         {
-            Func<StoredObject, bool> left = And();
-            while (string.Equals(Peek(), "OR", StringComparison.OrdinalIgnoreCase))
-            {
-                Next();
-                Func<StoredObject, bool> first = left, second = And();
-                left = o => first(o) || second(o);
-            }
-            return left;
+            return Chain("OR", And, (first, second) => first || second);
         }
 
         private Func<StoredObject, bool> And()
         {
-            Func<StoredObject, bool> left = Not();
-            while (string.Equals(Peek(), "AND", StringComparison.OrdinalIgnoreCase))
+            return Chain("AND", Not, (first, second) => first && second);
+        }
+
+        /// <summary>
+        /// Operands joined by one keyword, combined from left to right.
+        /// </summary>
+        private Func<StoredObject, bool> Chain(string keyword, Func<Func<StoredObject, bool>> operand, Func<bool, bool, bool> combine)
+        {
+            Func<StoredObject, bool> left = operand();
+            while (string.Equals(Peek(), keyword, StringComparison.OrdinalIgnoreCase))
             {
                 Next();
-                Func<StoredObject, bool> first = left, second = Not();
-                left = o => first(o) && second(o);
+                Func<StoredObject, bool> first = left, second = operand();
+                left = o => combine(first(o), second(o));
             }
             return left;
         }
