@@ -48,11 +48,13 @@ namespace SELVANO.SELVANOSuite.AcceleratorTools
 		public void openModel(Int32 modelId)
 		{
 			checkClientOpened();
+			closeModel();
 
 			Object model;
 			Int32 ret = client.OpenModel(modelId, out model);
 			checkReturnCode(ret, "opening model by id");
 			this.model = (SCModel)model;
+			openModelId = modelId;
 		}
 
 		void closeModel()
@@ -64,6 +66,7 @@ namespace SELVANO.SELVANOSuite.AcceleratorTools
 			checkReturnCode(ret, "closing model");
 
 			model = null;
+			openModelId = 0;
 		}
 
 		void checkModelOpened(Int32 modelId)
@@ -161,6 +164,7 @@ namespace SELVANO.SELVANOSuite.AcceleratorTools
 			}
 			model = null;
 			client = null;
+			openModelId = 0;
 		}
 	}
 }

@@ -30,12 +30,12 @@ namespace SELVANO.SELVANOSuite.NCalc
             if (dsInput == null)
                 return null;
 
-            // Change row order in dataset which is excepted by other to be same as that it is excepted.
-            dsExcept = dsExcept.reorderRows(dsInput);
-            // Column equality is checked after reordering, and a mismatch throws instead of
+            // Column equality is checked before reordering, and a mismatch throws instead of
             // returning the input.
             if (!dsInput.containsSameColumns(dsExcept))
                 throw new Exception("Datasets don't contain same columns in Except function");
+            // Change row order in dataset which is excepted by other to be same as that it is excepted.
+            dsExcept = dsExcept.reorderRows(dsInput);
             DataSet ds = new DataSet(dsInput.getColumns());
             for (int i = 0; i < dsInput.rowsCount(); i++)
             {

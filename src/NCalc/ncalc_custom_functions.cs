@@ -295,7 +295,13 @@ namespace SELVANO.SELVANOSuite.NCalc
 			// A null list counts as zero; null entries are not counted, as sum skips them.
 			if (values == null)
 				return 0;
-			return values.Count(value => value != null);
+			Int32 result = 0;
+			for (Int32 i=0; i < values.Length; i++)
+			{
+				if (values[i] != null)
+					result++;
+			}
+			return result;
 		}
 	}
 

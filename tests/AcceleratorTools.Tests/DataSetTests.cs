@@ -106,6 +106,8 @@ namespace AcceleratorTools.Tests
             Assert.Equal("region,product,amount|north,pen,5|south,ink,2", Show(Calc("Except(a, b)", "a", sales, "b", reordered)));
             Assert.Equal("Datasets don't contain same columns; union is not possible",
                 Error("Union(a, RemoveColumn(a, 'amount'))", "a", sales));
+            Assert.Equal("Datasets don't contain same columns in Except function",
+                Error("Except(a, RemoveColumn(a, 'amount'))", "a", sales));
         }
 
         [Fact]
