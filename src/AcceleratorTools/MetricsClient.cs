@@ -18,13 +18,14 @@ namespace SELVANO.SELVANOSuite.AcceleratorTools
 		}
 
 		/// <summary>
-		/// The connection is made lazily on first use and is reused afterwards.
+		/// The connection is made lazily on first use and is reused afterwards; it is kept only once
+		/// it has connected and signed in, so a failure is retried on the next call.
 		/// </summary>
 		void checkClientOpened()
 		{
 			if (client == null)
 			{
-				client = new SCApplication();
+				SCApplication client = new SCApplication();
 
 				String port = context.getOptionalApplicationSetting("metricsserverport");
 				if (String.IsNullOrEmpty(port))
@@ -42,6 +43,7 @@ namespace SELVANO.SELVANOSuite.AcceleratorTools
 
 				ret = client.Authenticate(context.getMandatoryNotEmptyApplicationSetting("username"), context.getMandatoryApplicationSetting("password"), context.getOptionalApplicationSetting("domain"));
 				checkReturnCode(ret, "authenticating to server");
+				this.client = client;
 			}
 		}
 

@@ -25,7 +25,9 @@ namespace SELVANO.SELVANOSuite.AcceleratorTools
         {
             if (client == null)
             {
-                client = new proguide.PGApplication();
+                // The client is kept only once it has connected and signed in, so a failure is
+                // retried on the next call.
+                proguide.PGApplication client = new proguide.PGApplication();
                 string port = context.getOptionalApplicationSetting("modellingserverport");
                 // A missing or empty setting falls back to DEFAULT_PORT (4251).
                 if (string.IsNullOrEmpty(port))
@@ -44,6 +46,7 @@ namespace SELVANO.SELVANOSuite.AcceleratorTools
                 // The password must be present but may be empty; the domain is optional.
                 returnCode = client.Authenticate(context.getMandatoryNotEmptyApplicationSetting("username"), context.getMandatoryApplicationSetting("password"), context.getOptionalApplicationSetting("domain"));
                 checkReturnCode(returnCode, "authenticating to server");
+                this.client = client;
             }
         }
 

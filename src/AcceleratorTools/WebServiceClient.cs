@@ -43,9 +43,10 @@ namespace SELVANO.SELVANOSuite.AcceleratorTools
         }
 
         /// <summary>
-        /// Builds the WCF client and obtains a session. Runs once, when webServiceClient is still
-        /// null, and the order matters: the binding's security mode is set before the Authenticate
-        /// call, which is the first message sent on it.
+        /// Builds the WCF client and obtains a session. Runs while webServiceClient is still null:
+        /// the client is kept only once authentication has passed, so a failed call tries again.
+        /// The order matters: the binding's security mode is set before the Authenticate call,
+        /// which is the first message sent on it.
         /// </summary>
         private void authenticate()
         {
@@ -53,7 +54,7 @@ namespace SELVANO.SELVANOSuite.AcceleratorTools
             if (String.IsNullOrEmpty(webServiceAddress)) throw new Exception("Configured SELVANO Web Service address is empty");
             // The endpoint name must match a client endpoint in the application configuration; the
             // address given here overrides the configured one.
-            webServiceClient = new SELVANOWebService.ServiceClient(this.webServiceEndpointName, this.webServiceAddress);
+            SELVANOWebService.ServiceClient webServiceClient = new SELVANOWebService.ServiceClient(this.webServiceEndpointName, this.webServiceAddress);
             // The casts assume the configured binding is a WSHttpBinding; any other binding throws
             // InvalidCastException here. With notconfigured, the security mode from the
             // configuration is kept unchanged.
@@ -94,11 +95,12 @@ namespace SELVANO.SELVANOSuite.AcceleratorTools
             {
                 if (String.IsNullOrEmpty(webServiceSessionId)) throw new Exception("SELVANO Web service's session id is not passed as a parameter.");
             }
+            this.webServiceClient = webServiceClient;
         }
 
         /// <summary>
-        /// Close can throw when the channel is faulted; the exception is ignored so that disposal
-        /// never fails.
+        /// Close can throw when the channel is faulted; the channel is then aborted and the
+        /// exception ignored, so that disposal never fails.
         /// </summary>
         public void Dispose()
         {
@@ -110,6 +112,7 @@ namespace SELVANO.SELVANOSuite.AcceleratorTools
                 }
                 catch (Exception)
                 {
+                    webServiceClient.Abort();
                 }
             }
         }
@@ -171,10 +174,7 @@ namespace SELVANO.SELVANOSuite.AcceleratorTools
             }
             catch (Exception ex)
             {
-                // Unlike the other calls, this message reads the address from the
-                // "qprwebserviceaddress" setting rather than the field; if that setting is
-                // missing, this lookup can throw while the error is being built.
-                throw new Exception("Error in Web Service's QueryObjects with parameters: query=\"" + query + "\", criteria=\"" + criteria + "\", sortBy=\"" + sortBy + "\", attributes=\"" + attributes + "\", options=\"" + options + "\"\r\nAddress: " + context.getMandatoryApplicationSetting("qprwebserviceaddress"), ex );
+                throw new Exception("Error in Web Service's QueryObjects with parameters: query=\"" + query + "\", criteria=\"" + criteria + "\", sortBy=\"" + sortBy + "\", attributes=\"" + attributes + "\", options=\"" + options + "\"\r\nAddress: " + webServiceAddress, ex );
             }
 
             // The whole result set is rendered into one log line, so large queries produce long

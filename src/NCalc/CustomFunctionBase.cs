@@ -349,6 +349,10 @@ namespace SELVANO.SELVANOSuite.NCalc
         /// </summary>
         private Dictionary<string, int> numberOfInstancesAdded = new Dictionary<string, int>();
         private Dictionary<string, string> correspondingObjectIds = new Dictionary<string, string>();
+        /// <summary>
+        /// The object ids whose children are being placed, from the root down to the current node.
+        /// </summary>
+        private HashSet<string> objectIdsOnPath = new HashSet<string>();
         private static string ROOT_ID = "root";
         /// <summary>
         /// These are fields, so a buildhierarchy instance keeps its state between evaluations; a
@@ -479,15 +483,17 @@ namespace SELVANO.SELVANOSuite.NCalc
             newRowValues.Add(level);
             outputDataSet.addRow(newRowValues.ToArray());
             string correspondingObjectId = correspondingObjectIds[instanceId];
-            // There is no cycle guard. Object ids that refer back to themselves recurse without
-            // end until the stack overflows.
             if (string.IsNullOrEmpty(correspondingObjectId)) return;
             if (!childObjects.ContainsKey(correspondingObjectId)) return;
+            // An object id already on the path leads back to an ancestor, so its children are not
+            // placed again; this ends cycles such as an object that is its own parent.
+            if (!objectIdsOnPath.Add(correspondingObjectId)) return;
             List<string> childInstances = childObjects[correspondingObjectIds[instanceId]];
             for (int i = 0; i < childInstances.Count; i++)
             {
                 buildhierarchyNode(childInstances[i], hierarchyId, level + 1);
             }
+            objectIdsOnPath.Remove(correspondingObjectId);
         }
     }
 
@@ -564,7 +570,7 @@ namespace SELVANO.SELVANOSuite.NCalc
             int defaultValue = 0;
             if (parameters.Length > 1 && parameters[1] != null)
             {
-                defaultValue = (int)parameters[1];
+                defaultValue = Convert.ToInt32(parameters[1]);
             }
             try
             {
@@ -654,9 +660,9 @@ namespace SELVANO.SELVANOSuite.NCalc
             {
                 throw new Exception("Column \"" + columnName + "\" not found.");
             }
-            // The row number is one-based. A missing third argument is null after padding, so this
-            // cast throws.
-            int row = (int)parameters[2];
+            // The row number is one-based. A missing third argument is null after padding and
+            // converts to 0, which is rejected below.
+            int row = Convert.ToInt32(parameters[2]);
             if (row < 1)
             {
                 throw new Exception("Row number is not valid in DataSetCell");
@@ -676,7 +682,7 @@ namespace SELVANO.SELVANOSuite.NCalc
         {
             DataSet dataset = (DataSet)parameters[0];
             if (dataset == null) return null;
-            int row = (int)parameters[1];
+            int row = Convert.ToInt32(parameters[1]);
             if (row < 1)
             {
                 throw new Exception("Row number must be a positive number in DataSetRowToArray");
@@ -724,8 +730,11 @@ namespace SELVANO.SELVANOSuite.NCalc
             {
                 throw new Exception("Column name must not be empty in DataSetColumnToArray");
             }
-            // An unknown column gives -1, which is passed on to getCell without being checked.
             int col = dataset.getColumnNumber(column);
+            if (col == -1)
+            {
+                throw new Exception("Column \"" + column + "\" not found.");
+            }
             List<object> values = new List<object>();
             for (int i = 0; i < dataset.rowsCount(); i++)
             {

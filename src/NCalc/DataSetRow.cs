@@ -136,8 +136,10 @@ namespace SELVANO.SELVANOSuite.NCalc
 
             if (sortValueA is string)
             {
-                // Strings use culture-sensitive CompareTo.
-                return (((string)sortValueA).CompareTo((string)sortValueB));
+                // Strings use culture-sensitive CompareTo; strings that the culture holds equal
+                // are ordered ordinally, so only identical strings are equal, as GetHashCode needs.
+                int stringComparison = ((string)sortValueA).CompareTo((string)sortValueB);
+                return stringComparison != 0 ? stringComparison : String.CompareOrdinal((string)sortValueA, (string)sortValueB);
             }
             else if (sortValueA is Int16 || sortValueA is Int32 || sortValueA is Int64)
             {
@@ -156,7 +158,10 @@ namespace SELVANO.SELVANOSuite.NCalc
                 return (((DateTime)sortValueA).CompareTo((DateTime)sortValueB));
             }
 
-            // Any other type, such as bool, always compares as equal.
+            // Any other comparable type, such as bool, float or byte, compares by its own order; the
+            // rest compare as equal.
+            if (sortValueA is IComparable)
+                return ((IComparable)sortValueA).CompareTo(sortValueB);
             return 0;
         }
     }

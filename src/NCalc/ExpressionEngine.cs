@@ -121,9 +121,10 @@ namespace SELVANO.SELVANOSuite.NCalc
                 // Get sum
                 customFunctions("queryobjectssum", args);
                 // This must be read before the next call, because queryobjectscount overwrites
-                // args.Result. Count uses parameters 0, 1 and 2, while sum also uses parameter 3.
-                // For example, sum 10 and count 4 give 2.5.
+                // args.Result. Count takes the options as its third parameter, which is parameter 3
+                // here. For example, sum 10 and count 4 give 2.5.
                 Double sum = (Double)args.Result;
+                args.Parameters = new global::NCalc.Expression[] { args.Parameters[0], args.Parameters[1], args.Parameters[3] };
                 customFunctions("queryobjectscount", args);
                 int count = (int)args.Result;
                 // A null result is returned instead of a division by zero when nothing matched.

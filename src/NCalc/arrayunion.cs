@@ -10,16 +10,20 @@ namespace SELVANO.SELVANOSuite.NCalc
     /// </summary>
     public class arrayunion : CustomFunctionBase
     {
+        /// <summary>
+        /// The arguments given, before the base pads the parameters to two.
+        /// </summary>
+        private int numberOfArguments;
 
         /// <summary>
         /// The minimum arity is 1, which allows the single array-of-arrays form.
         /// </summary>
         public arrayunion(global::NCalc.FunctionArgs args, IContextManager context)
-            : base(args, context, 1, new string[] { "object[]", "object[]" }) { }
+            : base(args, context, 1, new string[] { "object[]", "object[]" }) { numberOfArguments = args.Parameters.Length; }
 
         public override object evaluate()
         {
-            if (parameters.Length == 2 && parameters[1] != null)
+            if (numberOfArguments == 2)
             {
                 // Two array parameters version
                 Object[] array1 = (Object[])parameters[0];

@@ -230,9 +230,9 @@ namespace SELVANO.SELVANOSuite.NCalc
         /// <returns>search criteria part for webservice queryObject's criteria</returns>
         private string getWebServiceSearchCriteriaPart(string matchcase, string compariontype, string searchtext, string attribute)
         {
-            // Only double quotes are escaped for the service syntax. Backslashes are left
-            // unchanged.
-            searchtext = searchtext.Replace("\"", "\\\"");
+            // Backslashes are escaped before double quotes for the service syntax, so a trailing
+            // backslash cannot escape the closing quote.
+            searchtext = searchtext.Replace("\\", "\\\\").Replace("\"", "\\\"");
             if (matchcase == "true")
             {
                 // "begin" is sent to the service as a plain find, so it also matches in the middle

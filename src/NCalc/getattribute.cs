@@ -59,9 +59,8 @@ namespace SELVANO.SELVANOSuite.NCalc
                 {
                     var relationsList = followrelations.Split(INPUT_SEPARATOR, StringSplitOptions.RemoveEmptyEntries);
                     var limitedIds = new HashSet<string>();
-                    // Input ids are split without removing empty entries, unlike the path without
-                    // relations, so an empty id can be sent.
-                    limitedIds = new HashSet<string>(objectid.Split(INPUT_SEPARATOR));
+                    // Empty input ids are dropped, as on the path without relations.
+                    limitedIds = new HashSet<string>(objectid.Split(INPUT_SEPARATOR, StringSplitOptions.RemoveEmptyEntries));
 
                     var outputLevel = limitedIds;
                     foreach (string relation in relationsList)
@@ -101,6 +100,8 @@ namespace SELVANO.SELVANOSuite.NCalc
                         // Set the successor level ids as limited input ids in next round
                         limitedIds = outputLevel;
                     }
+                    if (outputLevel.Count == 0)
+                        return "";
                     // The HashSet removes duplicate ids reached through several paths, but it does
                     // not keep the service's order.
                     searchIds = new string[outputLevel.Count];

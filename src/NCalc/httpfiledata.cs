@@ -58,13 +58,14 @@ namespace SELVANO.SELVANOSuite.NCalc
                     }
 
                     Stream stream = response.GetResponseStream();
+                    using (response)
                     using (MemoryStream memoryStream = new MemoryStream())
                     {
-                        // The whole body is buffered in memory.
+                        // The whole body is buffered in memory; the response is closed even when
+                        // reading it fails.
                         stream.CopyTo(memoryStream);
                         content = memoryStream.ToArray();
                     }
-                    response.Close();
                 }
                 catch (Exception ex)
                 {

@@ -14,8 +14,8 @@ namespace SELVANO.SELVANOSuite.NCalc
         public override object evaluate()
         {
             Object[] array = (Object[])parameters[0];
-            // Throws if the index is not a boxed int, for example a long or a double.
-            int index = (int)parameters[1];
+            // The type check lets both 32- and 64-bit integers through, so the index is converted.
+            int index = Convert.ToInt32(parameters[1]);
             if (index < 0 || array == null) return null;
             if (array.Length <= index) return null;
             return array[index];

@@ -19,7 +19,7 @@ namespace SELVANO.SELVANOSuite.NCalc
             int index = int.MinValue;
             if (parameters.Length > 2 && parameters[2] != null)
             {
-                index = (int)parameters[2];
+                index = Convert.ToInt32(parameters[2]);
             }
             if (index == int.MinValue)
             {

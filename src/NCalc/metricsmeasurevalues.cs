@@ -78,9 +78,8 @@ namespace SELVANO.SELVANOSuite.NCalc
 
             for (int i = 0; i < dsInput.rowsCount(); i++)
             {
-                // Element ids are concatenated unquoted into one bracketed query, so each cell
-                // must already be an id string; a non-string cell fails this cast.
-                elementIds.Add((string) dsInput.getCell(iElementIdColumnNumber, i));
+                // Element ids are concatenated unquoted into one bracketed query.
+                elementIds.Add(Convert.ToString(dsInput.getCell(iElementIdColumnNumber, i)));
             }
             //Single datasource query for all elements' values, value setting ids and period level ids.
             ResultSet elements = this.context.getWebServiceClient().queryObjects(

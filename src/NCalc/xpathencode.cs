@@ -24,7 +24,7 @@ namespace SELVANO.SELVANOSuite.NCalc
         {
             string s = (string)parameters[0];
 
-            if (String.IsNullOrEmpty(s))
+            if (s == null)
                 return s;
             
             // Based on http://www.devarticles.com/c/a/XML/QuickTip-Remediating-Problem-Characters-in-XPath-Expressions/

@@ -71,14 +71,14 @@ namespace AcceleratorTools.Tests
             using (ContextManager context = Connected())
             {
                 IMetricsClient client = context.getMetricsClient();
+                int modelId = client.getModelIdByName("Operations Scorecard");
+                Assert.Equal(2, modelId);
                 client.openModel(1);
                 client.refreshDrillDown(0, 100);
                 client.refreshDrillDown(1, 100);
                 client.openModel(2);
                 client.refreshDrillDown(1, 101);
 
-                int modelId = client.getModelIdByName("Operations Scorecard");
-                Assert.Equal(2, modelId);
                 client.openModel(modelId);
                 client.refreshDrillDown(modelId, 200);
                 client.applyInheritanceProperties(modelId, 200, "all", 1);

@@ -53,6 +53,9 @@ namespace AcceleratorTools.Tests
             Assert.Equal("item|x|y", Show(Calc("ArrayToDataSet(ToArray('x,y', ','), 'item')")));
             Assert.Equal(2, Calc("DataSetCell(ds, 'size', 2)", "ds", built));
             Assert.Equal(new object[] { "b", 2 }, Calc("DataSetRowToArray(ds, 2)", "ds", built));
+            Assert.Equal(new object[] { "b", 2 }, Calc("DataSetRowToArray(ds, ConvertToInt('2'))", "ds", built));
+            Assert.Equal(2, Calc("DataSetCell(ds, 'size', ConvertToInt('2'))", "ds", built));
+            Assert.Equal("Row number is not valid in DataSetCell", Error("DataSetCell(ds, 'size')", "ds", built));
             Assert.Equal(new object[] { "a", "b" }, Calc("DataSetColumnToArray(ds, 'name')", "ds", built));
             Assert.Equal(2, Calc("DataSetSize(ds)", "ds", built));
             Assert.Equal(-1, Calc("DataSetSize(NullValue())"));
@@ -104,6 +107,7 @@ namespace AcceleratorTools.Tests
                 Show(Calc("Union(a, b)", "a", sales, "b", reordered)));
             Assert.Equal("region,product,amount|north,ink,3", Show(Calc("Intersect(a, b)", "a", sales, "b", reordered)));
             Assert.Equal("region,product,amount|north,pen,5|south,ink,2", Show(Calc("Except(a, b)", "a", sales, "b", reordered)));
+            Assert.Equal("flag|False", Show(Calc("Except(a, b)", "a", Table("flag", new object[] { true }, new object[] { false }), "b", Table("flag", new object[] { true }))));
             Assert.Equal("Datasets don't contain same columns; union is not possible",
                 Error("Union(a, RemoveColumn(a, 'amount'))", "a", sales));
             Assert.Equal("Datasets don't contain same columns in Except function",
@@ -131,6 +135,9 @@ namespace AcceleratorTools.Tests
                 Show(Calc("BuildHierarchy(ds, 'instance', 'object', 'parent', 'hid', 'hparent', 'level')", "ds", tree)));
             Assert.Equal("instance,object,parent,hid,hparent,level|i1,A,,i1,root,0|i4,C,A,i4,i1,1",
                 Show(Calc("BuildHierarchy(ds, 'instance', 'object', 'parent', 'hid', 'hparent', 'level', 'object != \\'B\\'')", "ds", tree)));
+            DataSet ownParent = Table("instance,object,parent", new object[] { "i1", "A", "" }, new object[] { "i2", "A", "A" });
+            Assert.Equal("instance,object,parent,hid,hparent,level|i1,A,,i1,root,0|i2,A,A,i2,i1,1",
+                Show(Calc("BuildHierarchy(ds, 'instance', 'object', 'parent', 'hid', 'hparent', 'level')", "ds", ownParent)));
             Assert.Equal("Level column name was already in the dataset in BuildHierarchy function",
                 Error("BuildHierarchy(ds, 'instance', 'object', 'parent', 'hid', 'hparent', 'object')", "ds", tree));
         }

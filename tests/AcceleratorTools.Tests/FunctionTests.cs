@@ -102,6 +102,8 @@ namespace AcceleratorTools.Tests
             Assert.Equal("1--3", Calc("Concatenate(array, '-')", new Dictionary<string, object> { { "array", new object[] { 1, null, 3 } } }));
             var arrays = new Dictionary<string, object> { { "arrays", new object[] { new object[] { 1 }, null, new object[] { 2, 3 } } } };
             Assert.Equal(new object[] { 1, 2, 3 }, Calc("ArrayUnion(arrays)", arrays));
+            Assert.Equal(new object[] { "a", "b" }, Calc("ArrayUnion(ToArray('a,b', ','), NullValue())"));
+            Assert.Equal("c", Text("ItemAt(ToArray('a,b,c', ','), ConvertToInt('2'))"));
         }
 
         [Fact]
@@ -137,6 +139,7 @@ namespace AcceleratorTools.Tests
             Assert.Equal("Error in converting \"x\" to double", Error("ConvertToDouble('x')"));
             Assert.Equal(42L, Calc("ConvertToInt('42')"));
             Assert.Equal(7, Calc("ConvertToInt('x', 7)"));
+            Assert.Equal(7, Calc("ConvertToInt('x', ConvertToInt('7'))"));
             Assert.Equal("1.5", Calc("ConvertToString(1.5)"));
             Assert.Equal("b", Calc("Coalesce(NullValue(), '', 'b')"));
             Assert.Equal(0, Calc("Coalesce(NullValue(), 0)"));
@@ -160,6 +163,7 @@ namespace AcceleratorTools.Tests
             Assert.True((bool)Calc("EndsWith('abc', 'bc')"));
             Assert.Equal(3, Calc("LastIndexOf('abcabc', 'a')"));
             Assert.Equal(0, Calc("LastIndexOf('abcabc', 'a', 2)"));
+            Assert.Equal(0, Calc("LastIndexOf('abcabc', 'a', ConvertToInt('2'))"));
             Assert.Equal("&lt;b&gt;&amp;&quot;", Calc("HtmlEncode('<b>&\"')"));
             Assert.Equal("a+b%26c%3Dd", Calc("UrlEncode('a b&c=d')"));
             Assert.Equal("'abc'", Calc("XPathEncode('abc')"));

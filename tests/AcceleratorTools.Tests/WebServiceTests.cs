@@ -96,7 +96,10 @@ namespace AcceleratorTools.Tests
                 Assert.Equal("Wrong username or password", error.InnerException.Message);
             }
             using (ContextManager context = NewContext("qprwebserviceaddress", address, "qprauthenticationmode", "passedsession"))
+            {
                 Assert.Equal("SELVANO Web service's session id is not passed as a parameter.", Error(() => context.getWebServiceClient().getWebServiceSessionId()));
+                Assert.Equal("SELVANO Web service's session id is not passed as a parameter.", Error(() => context.getWebServiceClient().getAttributeAsString("PG.1.11", "owner", "")));
+            }
             using (ContextManager context = NewContext("qprwebserviceaddress", address, "qprauthenticationmode", "passedsession", "webservicesessionid", "forged"))
                 Assert.Equal("Session \"forged\" is not valid", Assert.ThrowsAny<Exception>(() => context.getWebServiceClient().getAttributeAsString("PG.1.11", "owner", "")).InnerException.Message);
             using (ContextManager context = SignedIn())
@@ -203,6 +206,9 @@ namespace AcceleratorTools.Tests
                 Assert.Equal(new object[] { "PG.1.11", "PG.1.12" }, context.getExpressionEngine().evaluateExpressionAsObject("ExecuteSearch(configuration)", parameters));
                 configuration.Root.SetAttributeValue("scopecombining", "and");
                 Assert.Empty((object[])context.getExpressionEngine().evaluateExpressionAsObject("ExecuteSearch(configuration)", parameters));
+                configuration.Root.SetAttributeValue("scopecombining", "or");
+                configuration.Root.Descendants().Single(criteria => (string)criteria.Attribute("searchtext") == "Bob").SetAttributeValue("searchtext", "Bob\\");
+                Assert.Equal(new object[] { "PG.1.11" }, context.getExpressionEngine().evaluateExpressionAsObject("ExecuteSearch(configuration)", parameters));
             }
         }
 
