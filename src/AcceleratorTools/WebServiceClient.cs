@@ -22,7 +22,7 @@ namespace SELVANO.SELVANOSuite.AcceleratorTools
         /// </summary>
         private string webServiceSessionId = null;
         private IContextManager context;
-        private WCFSecurityMode WSFSecurityMode;
+        private WCFSecurityMode wcfSecurityMode;
         private SELVANOAuthenticationMode SELVANOAuthenticationMode;
         private string webServiceAddress;
         private string username;
@@ -30,10 +30,10 @@ namespace SELVANO.SELVANOSuite.AcceleratorTools
         private string webServiceEndpointName;
 
 
-        public WebServiceClient(IContextManager context, WCFSecurityMode WSFSecurityMode, SELVANOAuthenticationMode SELVANOAuthenticationMode, string webServiceSessionId, string webServiceAddress, string username, string password, string webServiceEndpointName)
+        public WebServiceClient(IContextManager context, WCFSecurityMode wcfSecurityMode, SELVANOAuthenticationMode SELVANOAuthenticationMode, string webServiceSessionId, string webServiceAddress, string username, string password, string webServiceEndpointName)
         {
             this.context = context;
-            this.WSFSecurityMode = WSFSecurityMode;
+            this.wcfSecurityMode = wcfSecurityMode;
             this.SELVANOAuthenticationMode = SELVANOAuthenticationMode;
             this.webServiceSessionId = webServiceSessionId;
             this.webServiceAddress = webServiceAddress;
@@ -58,19 +58,19 @@ namespace SELVANO.SELVANOSuite.AcceleratorTools
             // The casts assume the configured binding is a WSHttpBinding; any other binding throws
             // InvalidCastException here. With notconfigured, the security mode from the
             // configuration is kept unchanged.
-            if (WSFSecurityMode==WCFSecurityMode.none)
+            if (wcfSecurityMode==WCFSecurityMode.none)
             {
                 ((WSHttpBinding)webServiceClient.Endpoint.Binding).Security.Mode = SecurityMode.None;
             }
-            else if (WSFSecurityMode==WCFSecurityMode.message)
+            else if (wcfSecurityMode==WCFSecurityMode.message)
             {
                 ((WSHttpBinding)webServiceClient.Endpoint.Binding).Security.Mode = SecurityMode.Message;
             }
-            else if (WSFSecurityMode == WCFSecurityMode.transport)
+            else if (wcfSecurityMode == WCFSecurityMode.transport)
             {
                 ((WSHttpBinding)webServiceClient.Endpoint.Binding).Security.Mode = SecurityMode.Transport;
             }
-            else if (WSFSecurityMode == WCFSecurityMode.transportwithmessagecredential)
+            else if (wcfSecurityMode == WCFSecurityMode.transportwithmessagecredential)
             {
                 ((WSHttpBinding)webServiceClient.Endpoint.Binding).Security.Mode = SecurityMode.TransportWithMessageCredential;
             }
