@@ -11,12 +11,12 @@ namespace SELVANO.SELVANOSuite.AcceleratorTools
 		{
 			this.context = context;
 
-			String addLevel = this.context.getOptionalApplicationSetting("loglevel");
-			if (String.IsNullOrEmpty(addLevel))
-				addLevel = "information";
+			String logLevelSetting = this.context.getOptionalApplicationSetting("loglevel");
+			if (String.IsNullOrEmpty(logLevelSetting))
+				logLevelSetting = "information";
 
 			// Unknown or misspelled levels fall back to error, not to information.
-			switch (addLevel.ToLower())
+			switch (logLevelSetting.ToLower())
 			{
 				case "verbose":
 					logLevel = LogLevel.verbose;
