@@ -26,10 +26,10 @@ namespace SELVANO.SELVANOSuite.NCalc
             // Each name in the third argument needs exactly one formula after it, so "a,b" needs
             // two trailing formula arguments.
             if (aggregateColumnsArray.Length != parameters.Length - 3) throw new Exception("Number of aggregate columns don't match number of provided formulas in GroupBy");
-            string[] claculationFormulas = new string[aggregateColumnsArray.Length];
+            string[] calculationFormulas = new string[aggregateColumnsArray.Length];
             for (int i = 3; i < parameters.Length; i++)
             {
-                claculationFormulas[i - 3] = (string)parameters[i];
+                calculationFormulas[i - 3] = (string)parameters[i];
             }
 
             // Sorting works on a copy so the caller's dataset keeps its row order.
@@ -79,7 +79,7 @@ namespace SELVANO.SELVANOSuite.NCalc
                     }
                     for (int j = groupByArray.Length; j < aggregateColumnsArray.Length + groupByArray.Length; j++)
                     {
-                        newRow[j] = context.getExpressionEngine().evaluateExpressionAsObject(claculationFormulas[j - groupByArray.Length], dictionary);
+                        newRow[j] = context.getExpressionEngine().evaluateExpressionAsObject(calculationFormulas[j - groupByArray.Length], dictionary);
                     }
                     resultDataSet.addRow(newRow);
                     // The next group starts right after the row that closed this one.
