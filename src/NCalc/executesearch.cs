@@ -123,7 +123,7 @@ namespace SELVANO.SELVANOSuite.NCalc
                 queryParameters = new Dictionary<string, object>();
                 // The transformation value is spliced into an expression after the concatenated
                 // ids, so it is treated as expression text.
-                string visualizeIcon = scopeParts[i].Attribute("transformation") == null ? "" : scopeParts[i].Attribute("transformation").Value;
+                string transformation = scopeParts[i].Attribute("transformation") == null ? "" : scopeParts[i].Attribute("transformation").Value;
 
                 queryParameters = new Dictionary<string, object>();
                 queryParameters.Add("combinedObjects", previouslyFoundObjects);
@@ -139,13 +139,13 @@ namespace SELVANO.SELVANOSuite.NCalc
                 {
                     combineObjectsFunctionName = "ArrayIntersect";
                 }
-                if (String.IsNullOrEmpty(visualizeIcon))
+                if (String.IsNullOrEmpty(transformation))
                 {
                     previouslyFoundObjects = (object[])context.getExpressionEngine().evaluateExpressionAsObject(combineObjectsFunctionName + "([combinedObjects], DatasetColumnToArray([dataset], 'id'))", queryParameters);
                 }
                 else
                 {
-                    previouslyFoundObjects = (object[])context.getExpressionEngine().evaluateExpressionAsObject(combineObjectsFunctionName + "([combinedObjects], QueryObjects('[' + Concatenate(DatasetColumnToArray([dataset], 'id'), ',') + ']." + visualizeIcon + "', '', '', 'id', ''))", queryParameters);
+                    previouslyFoundObjects = (object[])context.getExpressionEngine().evaluateExpressionAsObject(combineObjectsFunctionName + "([combinedObjects], QueryObjects('[' + Concatenate(DatasetColumnToArray([dataset], 'id'), ',') + ']." + transformation + "', '', '', 'id', ''))", queryParameters);
                 }
             }
             // The union and intersection steps can leave repeated ids, so the final result is made
@@ -183,7 +183,7 @@ namespace SELVANO.SELVANOSuite.NCalc
                 if (subcriteriaParts.Count != 0) throw new Exception("\"text\" type of criteria contains subcriterias in ExecuteSearch function");
                 string searchTextParam = getAttributeValue(criteria.Attribute("searchtext"));
                 string attributeParam = getAttributeValue(criteria.Attribute("attribute"));
-                string comparitonTypeParam = getAttributeValue(criteria.Attribute("compariontype"));
+                string comparisonTypeParam = getAttributeValue(criteria.Attribute("compariontype"));
                 string matchCaseParam = getAttributeValue(criteria.Attribute("matchcase"));
                 // With no attribute named, the text is matched against every search attribute,
                 // joined with OR. For example, with attributes a and b the result is (partA OR
@@ -193,13 +193,13 @@ namespace SELVANO.SELVANOSuite.NCalc
                     string[] attributeQueries = new string[searchAttributes.Length];
                     for (int j = 0; j < searchAttributes.Length; j++)
                     {
-                        attributeQueries[j] = getWebServiceSearchCriteriaPart(matchCaseParam, comparitonTypeParam, searchTextParam, searchAttributes[j]);
+                        attributeQueries[j] = getWebServiceSearchCriteriaPart(matchCaseParam, comparisonTypeParam, searchTextParam, searchAttributes[j]);
                     }
                     return "(" + String.Join(" OR ", attributeQueries) + ")";
                 }
                 else
                 {
-                    return getWebServiceSearchCriteriaPart(matchCaseParam, comparitonTypeParam, searchTextParam, attributeParam);
+                    return getWebServiceSearchCriteriaPart(matchCaseParam, comparisonTypeParam, searchTextParam, attributeParam);
                 }
             }
             else if (new string[] { "and", "or" }.Contains(criteriaType))
@@ -224,11 +224,11 @@ namespace SELVANO.SELVANOSuite.NCalc
         /// Returns a part of a search criteria to be used with webservice queryObject's criteria parameter
         /// </summary>
         /// <param name="matchcase">true/false</param>
-        /// <param name="compariontype">is, contain, begin</param>
+        /// <param name="comparisontype">is, contain, begin</param>
         /// <param name="searchtext">search text</param>
         /// <param name="attribute">the search attribute</param>
         /// <returns>search criteria part for webservice queryObject's criteria</returns>
-        private string getWebServiceSearchCriteriaPart(string matchcase, string compariontype, string searchtext, string attribute)
+        private string getWebServiceSearchCriteriaPart(string matchcase, string comparisontype, string searchtext, string attribute)
         {
             // Backslashes are escaped before double quotes for the service syntax, so a trailing
             // backslash cannot escape the closing quote.
@@ -237,34 +237,34 @@ namespace SELVANO.SELVANOSuite.NCalc
             {
                 // "begin" is sent to the service as a plain find, so it also matches in the middle
                 // of a value. The Where filter later enforces the prefix.
-                if (compariontype == "contain" || compariontype == "begin")
+                if (comparisontype == "contain" || comparisontype == "begin")
                 {
                     return "find(\"" + searchtext + "\", " + attribute + ")";
                 }
-                else if (compariontype == "is")
+                else if (comparisontype == "is")
                 {
                     return attribute + "=\"" + searchtext + "\"";
                 }
                 else
                 {
-                    throw new Exception("Comparison type \"" + compariontype + "\" is unknown in ExecuteSearch function");
+                    throw new Exception("Comparison type \"" + comparisontype + "\" is unknown in ExecuteSearch function");
                 }
             }
             else
             {
-                if (compariontype == "contain" || compariontype == "begin")
+                if (comparisontype == "contain" || comparisontype == "begin")
                 {
                     // Case-insensitive matching lower-cases both sides in the service expression
                     // itself.
                     return "find(lower(\"" + searchtext + "\"), lower(" + attribute + "))";
                 }
-                else if (compariontype == "is")
+                else if (comparisontype == "is")
                 {
                     return "lower(" + attribute + ")=lower(\"" + searchtext + "\")";
                 }
                 else
                 {
-                    throw new Exception("Comparison type \"" + compariontype + "\" is unknown in ExecuteSearch function");
+                    throw new Exception("Comparison type \"" + comparisontype + "\" is unknown in ExecuteSearch function");
                 }
             }
         }
@@ -291,14 +291,14 @@ namespace SELVANO.SELVANOSuite.NCalc
                 if (subcriteriaParts.Count != 0) throw new Exception("\"text\" type of criteria contains subcriterias in ExecuteSearch function");
                 string searchTextParam = getAttributeValue(criteria.Attribute("searchtext"));
                 string attributeParam = getAttributeValue(criteria.Attribute("attribute"));
-                string comparitonTypeParam = getAttributeValue(criteria.Attribute("compariontype"));
+                string comparisonTypeParam = getAttributeValue(criteria.Attribute("compariontype"));
                 string matchCaseParam = getAttributeValue(criteria.Attribute("matchcase"));
                 if (String.IsNullOrEmpty(attributeParam))
                 {
                     string[] attributeQueries = new string[searchAttributes.Length];
                     for (int j = 0; j < searchAttributes.Length; j++)
                     {
-                        attributeQueries[j] = getExpressionEngineSearchCriteriaPart(matchCaseParam, comparitonTypeParam, searchTextParam, searchAttributes[j]);
+                        attributeQueries[j] = getExpressionEngineSearchCriteriaPart(matchCaseParam, comparisonTypeParam, searchTextParam, searchAttributes[j]);
                     }
                     // The expression engine uses lower-case operators, while the service criteria
                     // use upper case.
@@ -306,7 +306,7 @@ namespace SELVANO.SELVANOSuite.NCalc
                 }
                 else
                 {
-                    return getExpressionEngineSearchCriteriaPart(matchCaseParam, comparitonTypeParam, searchTextParam, attributeParam);
+                    return getExpressionEngineSearchCriteriaPart(matchCaseParam, comparisonTypeParam, searchTextParam, attributeParam);
                 }
             }
             else if (new string[] { "and", "or" }.Contains(criteriaType))
@@ -328,26 +328,26 @@ namespace SELVANO.SELVANOSuite.NCalc
         /// Returns a part of a search criteria to be used with ExpressionEngine's functions
         /// </summary>
         /// <param name="matchcase">true/false</param>
-        /// <param name="compariontype">is, contain, begin</param>
+        /// <param name="comparisontype">is, contain, begin</param>
         /// <param name="searchtext">search text</param>
         /// <param name="attribute">name of the attribute</param>
         /// <returns>search criteria part for Where function</returns>
-        private string getExpressionEngineSearchCriteriaPart(string matchcase, string compariontype, string searchtext, string attribute)
+        private string getExpressionEngineSearchCriteriaPart(string matchcase, string comparisontype, string searchtext, string attribute)
         {
             // Backslashes must be escaped before quotes. Otherwise the backslash added for a quote
             // would itself be doubled.
             searchtext = searchtext.Replace("\\", "\\\\").Replace("'", "\\'");
             if (matchcase == "true")
             {
-                if (compariontype == "contain")
+                if (comparisontype == "contain")
                 {
                     return "Contains([" + attribute + "],'" + searchtext + "')";
                 }
-                else if (compariontype == "is")
+                else if (comparisontype == "is")
                 {
                     return "[" + attribute + "]='" + searchtext + "'";
                 }
-                else if (compariontype == "begin")
+                else if (comparisontype == "begin")
                 {
                     // A prefix match is tested as IndexOf equal to 0. For example, "abc" begins
                     // with "ab" because IndexOf returns 0.
@@ -355,28 +355,28 @@ namespace SELVANO.SELVANOSuite.NCalc
                 }
                 else
                 {
-                    throw new Exception("Comparison type \"" + compariontype + "\" is unknown in ExecuteSearch function");
+                    throw new Exception("Comparison type \"" + comparisontype + "\" is unknown in ExecuteSearch function");
                 }
             }
             else
             {
-                if (compariontype == "contain")
+                if (comparisontype == "contain")
                 {
                     // Only the attribute value is lower-cased at evaluation time. The search text
                     // is lower-cased here in C#, using the current culture.
                     return "Contains(ToLower([" + attribute + "]), '" + searchtext.ToLower() + "')";
                 }
-                else if (compariontype == "is")
+                else if (comparisontype == "is")
                 {
                     return "ToLower([" + attribute + "])='" + searchtext.ToLower() + "'";
                 }
-                else if (compariontype == "begin")
+                else if (comparisontype == "begin")
                 {
                     return "IndexOf(ToLower([" + attribute + "]),'" + searchtext.ToLower() + "')=0";
                 }
                 else
                 {
-                    throw new Exception("Comparison type \"" + compariontype + "\" is unknown in ExecuteSearch function");
+                    throw new Exception("Comparison type \"" + comparisontype + "\" is unknown in ExecuteSearch function");
                 }
             }
         }
