@@ -120,7 +120,6 @@ namespace SELVANO.SELVANOSuite.NCalc
                 dataset = (DataSet)context.getExpressionEngine().evaluateExpressionAsObject("Where([dataset], [expression])", queryParameters);
 
                 //Transformation applied to found objects
-                queryParameters = new Dictionary<string, object>();
                 // The transformation value is spliced into an expression after the concatenated
                 // ids, so it is treated as expression text.
                 string transformation = scopeParts[i].Attribute("transformation") == null ? "" : scopeParts[i].Attribute("transformation").Value;
