@@ -69,7 +69,7 @@ namespace SELVANO.SELVANOSuite.NCalc
                 }
 
                 //Add the rest of the string and drop off the hanging comma
-                result = result += "'" + s + "')";
+                result += "'" + s + "')";
             }
 
             return result;
