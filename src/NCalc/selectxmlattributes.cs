@@ -56,11 +56,11 @@ namespace SELVANO.SELVANOSuite.NCalc
             XmlNamespaceManager nsmgr = new XmlNamespaceManager(new NameTable());
             nsmgr.AddNamespace(namespacePrefix, namespaceURI);
 
-            XElement[] xElement = xml.XPathSelectElements(xpath, nsmgr).ToArray().ToArray();
+            XElement[] elements = xml.XPathSelectElements(xpath, nsmgr).ToArray();
             List<string> values = new List<string>();
-            for (int i = 0; i < xElement.Length; i++)
+            for (int i = 0; i < elements.Length; i++)
             {
-                XAttribute att = xElement[i].Attribute(attributeName);
+                XAttribute att = elements[i].Attribute(attributeName);
                 // An element without the attribute gives "", so the array has one entry per
                 // matched element.
                 values.Add(att == null ? @"" : att.Value);
