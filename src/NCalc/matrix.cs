@@ -50,7 +50,7 @@ namespace SELVANO.SELVANOSuite.NCalc
         public override object evaluate()
         {
             // A null dataset returns null instead of throwing.
-            DataSet dataset = (parameters[0] == null) ? null : (DataSet)parameters[0];
+            DataSet dataset = (DataSet)parameters[0];
             if (dataset == null) return null; //Null dataset in case of no datasets in ExpressionEngine function's datasets parameter
             string rowExpression = (string)parameters[1];
             string columnExpression = (string)parameters[2];

@@ -32,8 +32,7 @@ namespace SELVANO.SELVANOSuite.NCalc
                 return new Byte[] {};
             }
 
-            AcceleratorTools.SELVANOWebService.BinaryData data = null;
-            data = context.getWebServiceClient().getBinaryData(objectId, attribute, options);
+            AcceleratorTools.SELVANOWebService.BinaryData data = context.getWebServiceClient().getBinaryData(objectId, attribute, options);
             
             if (data == null || data.Content == null)
             {
