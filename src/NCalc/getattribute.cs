@@ -58,9 +58,8 @@ namespace SELVANO.SELVANOSuite.NCalc
                 if (followrelations != null && followrelations != "")
                 {
                     var relationsList = followrelations.Split(INPUT_SEPARATOR, StringSplitOptions.RemoveEmptyEntries);
-                    var limitedIds = new HashSet<string>();
                     // Empty input ids are dropped, as on the path without relations.
-                    limitedIds = new HashSet<string>(objectid.Split(INPUT_SEPARATOR, StringSplitOptions.RemoveEmptyEntries));
+                    var limitedIds = new HashSet<string>(objectid.Split(INPUT_SEPARATOR, StringSplitOptions.RemoveEmptyEntries));
 
                     var outputLevel = limitedIds;
                     foreach (string relation in relationsList)
