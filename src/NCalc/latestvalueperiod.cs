@@ -28,11 +28,11 @@ namespace SELVANO.SELVANOSuite.NCalc
                 // than one attribute wins.
                 for (int i = resultSet.ChildElements[0].ChildElements[0].ChildElements[0].ChildElements.Length - 1; i > -1; i--)
                 {
-                    if (((Element)resultSet.ChildElements[0].ChildElements[0].ChildElements[0].ChildElements[i]).Attributes != null && ((Element)resultSet.ChildElements[0].ChildElements[0].ChildElements[0].ChildElements[i]).Attributes.Length > 1)
+                    if (resultSet.ChildElements[0].ChildElements[0].ChildElements[0].ChildElements[i].Attributes != null && resultSet.ChildElements[0].ChildElements[0].ChildElements[0].ChildElements[i].Attributes.Length > 1)
                     {
                         // The first attribute's value is returned, which needs at least two
                         // attributes on the element.
-                        return ((Element)resultSet.ChildElements[0].ChildElements[0].ChildElements[0].ChildElements[i]).Attributes[0].Value;
+                        return resultSet.ChildElements[0].ChildElements[0].ChildElements[0].ChildElements[i].Attributes[0].Value;
                     }
                 }
             }

@@ -113,12 +113,12 @@ namespace SELVANO.SELVANOSuite.NCalc
                         {
                             for (int a = 0; a < ((ValueElement) elem.ChildElements[0]).ChildElements.Length; a++)
                             {
-                                Element value = (Element) ((ValueElement) elem.ChildElements[0]).ChildElements[a];
+                                Element value = ((ValueElement) elem.ChildElements[0]).ChildElements[a];
                                 string valueId = getElementAttribute(value, "id");
 
                                 for (int v = 0; value.ChildElements != null && v < value.ChildElements.Length; v++)
                                 {
-                                    Element valueElement = (Element) value.ChildElements[v];
+                                    Element valueElement = value.ChildElements[v];
                                     string valuePeriodId = getElementAttribute(valueElement, "periodid");
                                     string val = getElementAttribute(valueElement, sAttributeNameColumn);
                                     // Keys have the form objectId|seriesId|periodId, for example

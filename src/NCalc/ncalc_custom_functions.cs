@@ -144,12 +144,12 @@ namespace SELVANO.SELVANOSuite.NCalc
 					Dictionary<String, Object> values = new Dictionary<String, Object>();
 					String valueResult = null;
 					
-					for (Int32 j=0; ((Element)rs.ChildElements[0].ChildElements[0].ChildElements[i]).Attributes != null && j < ((Element)rs.ChildElements[0].ChildElements[0].ChildElements[i]).Attributes.Length; j++)
+					for (Int32 j=0; rs.ChildElements[0].ChildElements[0].ChildElements[i].Attributes != null && j < rs.ChildElements[0].ChildElements[0].ChildElements[i].Attributes.Length; j++)
 					{
 						// Attribute names and values are lowercased, so subAttribute must be given
 						// in lowercase to match.
-						String name = ((Element)rs.ChildElements[0].ChildElements[0].ChildElements[i]).Attributes[j].Name.ToLower();
-						String val = ((Element)rs.ChildElements[0].ChildElements[0].ChildElements[i]).Attributes[j].Value.ToLower();
+						String name = rs.ChildElements[0].ChildElements[0].ChildElements[i].Attributes[j].Name.ToLower();
+						String val = rs.ChildElements[0].ChildElements[0].ChildElements[i].Attributes[j].Value.ToLower();
 
 						if (name == subAttribute)
 						{
@@ -165,12 +165,12 @@ namespace SELVANO.SELVANOSuite.NCalc
 					{
 						for (Int32 j=0; j < rs.ChildElements[0].ChildElements[0].ChildElements[i].ChildElements.Length; j++)
 						{
-							for (Int32 k=0; ((Element)rs.ChildElements[0].ChildElements[0].ChildElements[i].ChildElements[j]).Attributes != null && k < ((Element)rs.ChildElements[0].ChildElements[0].ChildElements[i].ChildElements[j]).Attributes.Length; k++)
+							for (Int32 k=0; rs.ChildElements[0].ChildElements[0].ChildElements[i].ChildElements[j].Attributes != null && k < rs.ChildElements[0].ChildElements[0].ChildElements[i].ChildElements[j].Attributes.Length; k++)
 							{
 								// Child attributes are exposed as "childname_attributename", for
 								// example "link_type".
-								String name = ((Element)rs.ChildElements[0].ChildElements[0].ChildElements[i].ChildElements[j]).Name.ToLower() + "_" + ((Element)rs.ChildElements[0].ChildElements[0].ChildElements[i].ChildElements[j]).Attributes[k].Name.ToLower();
-								String val = ((Element)rs.ChildElements[0].ChildElements[0].ChildElements[i].ChildElements[j]).Attributes[k].Value.ToLower();
+								String name = rs.ChildElements[0].ChildElements[0].ChildElements[i].ChildElements[j].Name.ToLower() + "_" + rs.ChildElements[0].ChildElements[0].ChildElements[i].ChildElements[j].Attributes[k].Name.ToLower();
+								String val = rs.ChildElements[0].ChildElements[0].ChildElements[i].ChildElements[j].Attributes[k].Value.ToLower();
 
 								if (name == subAttribute)
 								{
