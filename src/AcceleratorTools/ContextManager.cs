@@ -40,7 +40,6 @@ namespace SELVANO.SELVANOSuite.AcceleratorTools
             modellingClient = null;
             metricsClient = null;
             expressionEngine = null;
-            this.applicationParameters = new Dictionary<string, string>();
 
             int i;
             WCFSecurityMode wcfsecuritymode;
@@ -48,7 +47,6 @@ namespace SELVANO.SELVANOSuite.AcceleratorTools
 
             // The caller's dictionary is used directly rather than copied, so the defaults added
             // below and any later setApplicationSetting calls also change the caller's dictionary.
-            // The empty dictionary created above is discarded here.
             this.applicationParameters = applicationParameters;
             // DEFAULT_PARAMETERS is a two-column array, so Length is twice the number of rows;
             // halving it gives 8 iterations for the 8 defaults.
