@@ -53,14 +53,14 @@ namespace SELVANO.SELVANOSuite.NCalc
 
             XmlReader schemaReader = null;
             XmlReaderSettings xmlReaderSettings;
-            XmlSchema exampleSchema;
+            XmlSchema schema;
             try
             {
                 schemaReader = XmlReader.Create(new StringReader(xmlSchema));
 
                 xmlReaderSettings = new XmlReaderSettings();
-                exampleSchema = XmlSchema.Read(schemaReader, schemaValidator);
-                xmlReaderSettings.Schemas.Add(exampleSchema);
+                schema = XmlSchema.Read(schemaReader, schemaValidator);
+                xmlReaderSettings.Schemas.Add(schema);
             } catch (Exception ex)
             {
                 // The helpInfo text is appended so the caller can tell which configuration failed.
@@ -76,9 +76,9 @@ namespace SELVANO.SELVANOSuite.NCalc
             xmlReaderSettings.ValidationFlags = System.Xml.Schema.XmlSchemaValidationFlags.ProcessInlineSchema | System.Xml.Schema.XmlSchemaValidationFlags.ProcessSchemaLocation |
                        System.Xml.Schema.XmlSchemaValidationFlags.ReportValidationWarnings | System.Xml.Schema.XmlSchemaValidationFlags.ProcessIdentityConstraints;
 
-            XmlReader schemaReader2 = XmlReader.Create(new StringReader(xmlData));
+            XmlReader dataReader = XmlReader.Create(new StringReader(xmlData));
 
-            XmlReader validatingReader = XmlReader.Create(schemaReader2, xmlReaderSettings);
+            XmlReader validatingReader = XmlReader.Create(dataReader, xmlReaderSettings);
             // Malformed XML throws here as an XmlException. It is not collected with the other
             // errors.
             XDocument document = XDocument.Load(validatingReader);
