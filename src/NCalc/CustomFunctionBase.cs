@@ -802,7 +802,7 @@ namespace SELVANO.SELVANOSuite.NCalc
             for (int i = 0; i < parents.ChildElements.Length; i++)
             {
                 string id = ((SELVANOWebService.ResultObject)parents.ChildElements[i]).Id;
-                List<string> paths2 = processDiagramPathStep(id, parentRelation, attribute, separator, options);
+                List<string> ancestorPaths = processDiagramPathStep(id, parentRelation, attribute, separator, options);
                 string attributeValue = "";
                 if (((SELVANOWebService.ResultObject)parents.ChildElements[i]).ChildElements != null && ((SELVANOWebService.ResultObject)parents.ChildElements[i]).ChildElements.Length > 0)
                 {
@@ -811,7 +811,7 @@ namespace SELVANO.SELVANOSuite.NCalc
                 // A parent with no further parents starts a path, so each path is built from the
                 // farthest ancestor down. For example, with C→B→A and separator "/", the result is
                 // "C/B".
-                if (paths2.Count == 0)
+                if (ancestorPaths.Count == 0)
                 {
                     // Each branch gives its own path, so an object with two parents produces two
                     // paths.
@@ -819,9 +819,9 @@ namespace SELVANO.SELVANOSuite.NCalc
                 }
                 else
                 {
-                    for (int j = 0; j < paths2.Count; j++)
+                    for (int j = 0; j < ancestorPaths.Count; j++)
                     {
-                        paths.Add(paths2[j] + separator + attributeValue);
+                        paths.Add(ancestorPaths[j] + separator + attributeValue);
                     }
                 }
             }
@@ -837,11 +837,11 @@ namespace SELVANO.SELVANOSuite.NCalc
         public endswith(FunctionArgs args, IContextManager context) : base(args, context, 2, new string[] { "string", "string" }) { }
         public override object evaluate()
         {
-            string str = (string)parameters[0];
-            if (str == null) return false;
-            string str2 = (string)parameters[1];
-            if (str2 == null) return false;
-            return str.EndsWith(str2);
+            string text = (string)parameters[0];
+            if (text == null) return false;
+            string end = (string)parameters[1];
+            if (end == null) return false;
+            return text.EndsWith(end);
         }
     }
 }
